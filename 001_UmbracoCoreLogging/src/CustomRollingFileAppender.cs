@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using log4net.Appender;
+
+namespace Umbraco.Core.Logging
+{
+    /// <summary>
+    /// An extended RollingFileAppender to auto-clean up old log files
+    /// </summary>
+    public class CustomRollingFileAppender : RollingFileAppender
+    {
+        /// <summary>
+        /// On rolling the file, cleans up any old log files
+        /// </summary>
+        protected override void OpenFile(string fileName, bool append)
+        {
+            // find the old files in the same folder as the new one
+            var directory = Path.GetDirectoryName(fileName);
+            if (directory != null)
+            {
+                // Scans every file in the folder, not only this appender's logs; any file whose
+                // last access time is more than one calendar month before now is deleted before
+                // the new file opens.
+                foreach (var file in Directory.GetFiles(directory))
+                    if (File.GetLastAccessTime(file) < DateTime.Now.AddMonths(-1))
+                        File.Delete(file);
+            }
+
+            // Cleanup runs first so a stale file never has to be deleted after the new log is
+            // open.
+            base.OpenFile(fileName, append);
+        }
+    }
+}
