@@ -16,14 +16,14 @@ namespace Umbraco.Core.Logging
         {
             // find the old files in the same folder as the new one
             var directory = Path.GetDirectoryName(fileName);
-            if (directory != null)
+            if (Directory.Exists(directory))
             {
                 // Scans every file in the folder, not only this appender's logs; any file whose
                 // last access time is more than one calendar month before now is deleted before
                 // the new file opens.
                 foreach (var file in Directory.GetFiles(directory))
-                    if (File.GetLastAccessTime(file) < DateTime.Now.AddMonths(-1))
-                        File.Delete(file);
+                    if (System.IO.File.GetLastAccessTime(file) < DateTime.Now.AddMonths(-1))
+                        System.IO.File.Delete(file);
             }
 
             // Cleanup runs first so a stale file never has to be deleted after the new log is
