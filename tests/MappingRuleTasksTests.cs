@@ -57,7 +57,7 @@ namespace Tests
         }
 
         [Fact]
-        public void AppenderOpensANewFolderAndClearsFilesUnusedForAMonth()
+        public void AppenderOpensANewFolderAndClearsItsLogsUnusedForAMonth()
         {
             var logs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs");
             if (Directory.Exists(logs))
@@ -70,17 +70,23 @@ namespace Tests
             LogManager.GetLogger(this.GetType()).Info("first run");
             LogManager.Shutdown();
 
-            var old = Path.Combine(logs, "old.log");
-            File.WriteAllText(old, string.Empty);
+            var old = Path.Combine(logs, "example.log20261001");
+            var recent = Path.Combine(logs, "example.log20261101");
+            var another = Path.Combine(logs, "another.log");
+            foreach (var file in new[] { old, recent, another })
+            {
+                File.WriteAllText(file, string.Empty);
+            }
+
             File.SetLastAccessTime(old, DateTime.Now.AddMonths(-1).AddDays(-1));
-            var recent = Path.Combine(logs, "recent.log");
-            File.WriteAllText(recent, string.Empty);
+            File.SetLastAccessTime(another, DateTime.Now.AddMonths(-1).AddDays(-1));
             XmlConfigurator.Configure(config);
             LogManager.GetLogger(this.GetType()).Info("second run");
             LogManager.Shutdown();
 
             Assert.False(File.Exists(old));
             Assert.True(File.Exists(recent));
+            Assert.True(File.Exists(another));
             Assert.Contains("second run", File.ReadAllText(Path.Combine(logs, "example.log")));
         }
     }

@@ -118,6 +118,20 @@ namespace Tests
         }
 
         [Fact]
+        public async Task BothPagesShowQuotesAndTagsInARuleAsText()
+        {
+            this.Add(XmlMappingRuleRepositoryTests.Members, "it's \"x\"<b>");
+
+            foreach (var page in new[] { ProviderPage, MembersPage })
+            {
+                var html = await this.site.Client.GetStringAsync(page);
+                Assert.Contains("<td>role</td><td>" + WebUtility.HtmlEncode("it's \"x\"<b>") + "</td>", html);
+                var confirm = WebUtility.HtmlDecode(Attribute(Regex.Match(html, "<input[^>]*DeleteButton[^>]*>").Value, "onclick"));
+                Assert.Equal("return confirm(\"confirmdelete 'it\\u0027s \\\"x\\\"\\u003cb\\u003e' mapping rule ?\");", confirm);
+            }
+        }
+
+        [Fact]
         public async Task DeleteButtonsRemoveTheirRuleOnEitherPage()
         {
             var admin = this.Add(XmlMappingRuleRepositoryTests.Members, "admin");

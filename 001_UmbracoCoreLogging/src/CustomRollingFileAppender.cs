@@ -18,12 +18,12 @@ namespace Umbraco.Core.Logging
             var directory = Path.GetDirectoryName(fileName);
             if (Directory.Exists(directory))
             {
-                // Scans every file in the folder, not only this appender's logs; any file whose
-                // last access time is more than one calendar month before now is deleted before
-                // the new file opens.
-                foreach (var file in Directory.GetFiles(directory))
+                // Scans only this appender's logs, named after its file; any whose last access
+                // time is more than one calendar month before now is deleted before the new file
+                // opens, and one still in use is left for a later roll.
+                foreach (var file in Directory.GetFiles(directory, Path.GetFileNameWithoutExtension(fileName) + "*"))
                     if (System.IO.File.GetLastAccessTime(file) < DateTime.Now.AddMonths(-1))
-                        System.IO.File.Delete(file);
+                        try { System.IO.File.Delete(file); } catch (IOException) { }
             }
 
             // Cleanup runs first so a stale file never has to be deleted after the new log is

@@ -94,8 +94,8 @@ namespace umbraco
                 Button editButton = (Button)e.Item.FindControl("EditButton");
                 Button deleteButton = (Button)e.Item.FindControl("DeleteButton");
                 MappingRule mapping = (MappingRule)e.Item.DataItem;
-                claimType.Text = mapping.ClaimType;
-                claimValue.Text = mapping.ClaimValue;
+                claimType.Text = HttpUtility.HtmlEncode(mapping.ClaimType);
+                claimValue.Text = HttpUtility.HtmlEncode(mapping.ClaimValue);
 
                 // Only show edit and delete buttons if there is a rule
                 if (!string.IsNullOrEmpty(claimType.Text)) 
@@ -104,7 +104,7 @@ namespace umbraco
                     editButton.PostBackUrl = "EditMemberGroupMapping.aspx?mappingId=" + mapping.Id;
                     editButton.Text = ui.Text("edit");
                     deleteButton.CommandArgument = mapping.Id.ToString();
-                    deleteButton.OnClientClick = "return confirm(\"" + ui.Text("confirmdelete") + " '" + mapping.Name + "' mapping rule ?\")";
+                    deleteButton.OnClientClick = "return confirm(\"" + ui.Text("confirmdelete") + " '" + HttpUtility.JavaScriptStringEncode(mapping.Name) + "' mapping rule ?\")";
                     deleteButton.Text = ui.Text("delete");
                 }
                 else

@@ -73,8 +73,8 @@ namespace umbraco
                 string identityProviderName = HttpContext.Current.Request.QueryString["identityProviderName"];
                 string memberGroupId = HttpContext.Current.Request.QueryString["memberGroupId"];
                 string memberGroupName = HttpContext.Current.Request.QueryString["memberGroupName"];
-                claimType.Text = mapping.ClaimType;
-                claimValue.Text = mapping.ClaimValue;
+                claimType.Text = HttpUtility.HtmlEncode(mapping.ClaimType);
+                claimValue.Text = HttpUtility.HtmlEncode(mapping.ClaimValue);
 
                 // Only show edit and delete buttons if there is a rule
                 if (!string.IsNullOrEmpty(claimType.Text))
@@ -83,7 +83,7 @@ namespace umbraco
                     editButton.PostBackUrl = "EditMemberGroupMapping.aspx?mappingId=" + mapping.Id;
                     editButton.Text = ui.Text("edit");
                     deleteButton.CommandArgument = mapping.Id.ToString();
-                    deleteButton.OnClientClick = "return confirm(\"" + ui.Text("confirmdelete") + " '" + mapping.Name + "' mapping rule ?\")";
+                    deleteButton.OnClientClick = "return confirm(\"" + ui.Text("confirmdelete") + " '" + HttpUtility.JavaScriptStringEncode(mapping.Name) + "' mapping rule ?\")";
                     deleteButton.Text = ui.Text("delete");
                 }
                 else
