@@ -1,5 +1,5 @@
 // Does the host's part for the mapping-rule task: creates MappingRuleTasks as the host's create
-// dialog does, and logs through part 001's appender as the host's log4net configuration names it.
+// dialog does, and logs through the Logging part's appender as the host's log4net configuration names it.
 namespace Example
 {
     using System;

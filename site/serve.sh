@@ -4,7 +4,7 @@
 set -e
 site=$(cd "$(dirname "$0")" && pwd)
 port=${1:-8080}
-[ -f "$site/bin/BackOffice.dll" ] || dotnet build "$site/../002_umbraco/BackOffice.csproj"
+[ -f "$site/bin/BackOffice.dll" ] || dotnet build "$site/../BackOffice/BackOffice.csproj"
 run=$(mktemp -d)
 cat > "$run/nginx.conf" <<EOF
 user root;
