@@ -257,12 +257,12 @@ namespace umbraco.ACSExtensions
             {
                 // A member group can appear under several providers, so every matching section and
                 // its rules is removed, not just the first.
-                var ipMgsToDelete = mappingRulesXml.Descendants("memberGroup").Where(ip => ip.Attribute("id").Value.Equals(id.ToString())).ToList();
-                if (ipMgsToDelete.Count > 0)
+                var memberGroupsToDelete = mappingRulesXml.Descendants("memberGroup").Where(mg => mg.Attribute("id").Value.Equals(id.ToString())).ToList();
+                if (memberGroupsToDelete.Count > 0)
                 {
-                    foreach (var ipMgToDelete in ipMgsToDelete)
+                    foreach (var memberGroupToDelete in memberGroupsToDelete)
                     {
-                        ipMgToDelete.Remove();
+                        memberGroupToDelete.Remove();
                     }
 
                     mappingRulesXml.Save(this.filePath);
