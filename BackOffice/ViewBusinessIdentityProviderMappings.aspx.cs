@@ -60,7 +60,7 @@ namespace umbraco
 
             var memberGroupMappingsList = mappings.GroupBy(m => new { m.MemberGroup.Id, m.MemberGroup.Name }).Select(g => new MemberGroupMappingView
             {
-                    MemberGroupAlias = g.Key.Name,
+                    MemberGroupName = g.Key.Name,
                     MemberGroupId = g.Key.Id,
                     Mappings = g.ToList()
             });
@@ -77,8 +77,8 @@ namespace umbraco
                 string identityProviderId = HttpContext.Current.Request.QueryString["identityProviderId"];
                 string identityProviderName = HttpContext.Current.Request.QueryString["identityProviderName"];
                 MemberGroupMappingView memberGroupMapping = (MemberGroupMappingView)e.Item.DataItem;
-                string mappingsUrl = "ViewMemberGroupMappings.aspx?identityProviderId=" + HttpUtility.UrlEncode(identityProviderId) + "&identityProviderName=" + HttpUtility.UrlEncode(identityProviderName) + "&memberGroupId=" + memberGroupMapping.MemberGroupId + "&memberGroupName=" + HttpUtility.UrlEncode(memberGroupMapping.MemberGroupAlias);
-                memberGroupTitle.Text = "Mappings for the <a href='" + HttpUtility.HtmlEncode(mappingsUrl) + "'>" + HttpUtility.HtmlEncode(memberGroupMapping.MemberGroupAlias) + "</a> group";
+                string mappingsUrl = "ViewMemberGroupMappings.aspx?identityProviderId=" + HttpUtility.UrlEncode(identityProviderId) + "&identityProviderName=" + HttpUtility.UrlEncode(identityProviderName) + "&memberGroupId=" + memberGroupMapping.MemberGroupId + "&memberGroupName=" + HttpUtility.UrlEncode(memberGroupMapping.MemberGroupName);
+                memberGroupTitle.Text = "Mappings for the <a href='" + HttpUtility.HtmlEncode(mappingsUrl) + "'>" + HttpUtility.HtmlEncode(memberGroupMapping.MemberGroupName) + "</a> group";
                 Repeater mappingsRepeater = (Repeater)e.Item.FindControl("MappingsRepeater");
                 mappingsRepeater.DataSource = memberGroupMapping.Mappings;
                 mappingsRepeater.DataBind();

@@ -14,7 +14,7 @@ namespace umbraco
     {
         public int MemberGroupId { get; set; }
 
-        public string MemberGroupAlias { get; set; }
+        public string MemberGroupName { get; set; }
 
         public IEnumerable<MappingRule> Mappings { get; set; }
     }
