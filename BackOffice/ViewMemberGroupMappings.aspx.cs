@@ -69,10 +69,6 @@ namespace umbraco
                 Button deleteButton = (Button)e.Item.FindControl("DeleteButton");
                 MappingRule mapping = (MappingRule)e.Item.DataItem;
 
-                string identityProviderId = HttpContext.Current.Request.QueryString["identityProviderId"];
-                string identityProviderName = HttpContext.Current.Request.QueryString["identityProviderName"];
-                string memberGroupId = HttpContext.Current.Request.QueryString["memberGroupId"];
-                string memberGroupName = HttpContext.Current.Request.QueryString["memberGroupName"];
                 claimType.Text = HttpUtility.HtmlEncode(mapping.ClaimType);
                 claimValue.Text = HttpUtility.HtmlEncode(mapping.ClaimValue);
 
